@@ -1,0 +1,19 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Authenticator.Views
+{
+    [XamlFilePath("Views/ProfileRemoteSeedPage.xaml")]
+    public partial class ProfileRemoteSeedPage : ContentPage
+    {
+        public ProfileRemoteSeedPage()
+        {
+            // Must run first: RemoteSeedEntry is null until the XAML is loaded.
+            InitializeComponent();
+            Title = "Remote Seed";
+            // Set in code because the XAML sets no keyboard; CapitalizeCharacter upper-cases every
+            // typed character, not just the first.
+            RemoteSeedEntry.Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeCharacter);
+        }
+    }
+}
