@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using Authenticator.Helper;
 using Authenticator.Interfaces;
 using Authenticator.Models;
 using Authenticator.Themes;
@@ -55,7 +54,7 @@ namespace Authenticator
 
             //Set a main page
             var nav = new NavigationPage(Factory.GetMainPage());
-            nav.SetDynamicResource(BackgroundColorProperty, "SettingsBackgroundColor");
+            nav.SetDynamicResource(VisualElement.BackgroundColorProperty, "SettingsBackgroundColor");
             nav.Popped += NavigationPage_Popped;
             nav.PoppedToRoot += NavigationPage_PoppedToRoot;
             // GetNavigation casts MainPage to NavigationPage, so MainPage must stay a

@@ -113,7 +113,7 @@ namespace Authenticator.Views
                 Thread.Sleep(500);
             }).ContinueWith(async t =>
             {
-                await Navigation.PushAsync(new ScanProfileStart(mustSetup: true), false);
+                await Navigation.PushAsync(new ScanProfileStart(showManual: true), false);
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 

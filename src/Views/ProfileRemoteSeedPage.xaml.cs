@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Authenticator.Views
 {
-    [XamlFilePath("Views/ProfileRemoteSeedPage.xaml")]
     public partial class ProfileRemoteSeedPage : ContentPage
     {
         public ProfileRemoteSeedPage()

@@ -106,7 +106,7 @@ namespace Authenticator.Views
 
             // The reload runs only after the settings are saved, so the app reopens on the new
             // profile.
-            App.ReloadProfile(reloadDB: true);
+            App.ReloadProfile(addProfile: true);
         }
     }
 }

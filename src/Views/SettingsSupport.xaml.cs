@@ -3,7 +3,6 @@ using Authenticator.ViewModels;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using Authenticator.CustomControls;
-using Authenticator.Services;
 using Xamarin.Essentials;
 using Authenticator.Interfaces;
 

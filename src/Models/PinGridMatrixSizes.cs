@@ -1,0 +1,8 @@
+namespace Authenticator.Models
+{
+    public enum PinGridMatrixSizes
+    {
+        Six,
+        Eight
+    }
+}

@@ -1,0 +1,10 @@
+namespace Authenticator.Models
+{
+    public enum PinGridQuadrants
+    {
+        One,
+        Two,
+        Three,
+        Four
+    }
+}

@@ -1,0 +1,9 @@
+namespace Authenticator.Models
+{
+    public enum PreferredThemes
+    {
+        System,
+        Light,
+        Dark
+    }
+}
