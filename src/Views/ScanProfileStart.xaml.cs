@@ -282,7 +282,7 @@ namespace Authenticator.Views
                             // are ever buffered. Example: 32000 bytes held plus an 8192-byte read
                             // gives 40192, which fails even if the stream would have ended there.
                             if (ms.Length + read > 32768)
-                                throw new ApplicationException("Custom logo is greater than 32k in size.");
+                                throw new ApplicationException("Custom logo is greater than 32k in size");
                             ms.Write(buffer, 0, read);
                         }
                         bytes = ms.ToArray();

@@ -1,6 +1,7 @@
 // Part of the phone stand-in host: what the Android renderers do with the app's pages, for a phone
 // that draws nothing. The page that leaves the screen gets Disappearing and the page that comes
-// gets Appearing, and the title of the page now shown is written to the console.
+// gets Appearing, and the title of the page now shown is written to the console. A shown page is
+// marked as having a platform, so that its alerts are sent to the platform.
 using System;
 using Xamarin.Forms;
 
@@ -23,6 +24,7 @@ namespace PhoneHost
 
                 shown.SendDisappearing();
                 shown = navigation.CurrentPage;
+                shown.IsPlatformEnabled = true;
                 shown.SendAppearing();
                 Console.WriteLine($"[screen] {shown.Title}");
             }
@@ -31,6 +33,8 @@ namespace PhoneHost
             navigation.Popped += Follow;
             navigation.PoppedToRoot += Follow;
 
+            navigation.IsPlatformEnabled = true;
+            shown.IsPlatformEnabled = true;
             navigation.SendAppearing();
             Console.WriteLine($"[screen] {shown.Title}");
         }

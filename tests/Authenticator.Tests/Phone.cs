@@ -19,6 +19,9 @@ namespace Authenticator.Tests
     /// </summary>
     public sealed class Phone : IDisposable
     {
+        readonly TextWriter _console = Console.Out;
+        readonly StringWriter _output = new StringWriter();
+
         public string DataDir { get; } = Path.Combine(Path.GetTempPath(), "authenticator-test-" + Guid.NewGuid().ToString("N"));
         public List<string> Alerts { get; } = new List<string>();
         public MainLoop Loop { get; private set; }
@@ -30,6 +33,7 @@ namespace Authenticator.Tests
             Environment.SetEnvironmentVariable("AUTHENTICATOR_FINGERPRINT", null);
             Environment.SetEnvironmentVariable("AUTHENTICATOR_CAMERA", null);
             Environment.SetEnvironmentVariable("AUTHENTICATOR_CAMERA_FRAME", null);
+            Console.SetOut(TextWriter.Synchronized(_output));
             Start();
         }
 
@@ -54,6 +58,11 @@ namespace Authenticator.Tests
             App.SendStart();
             Screen.Show(App);
         }
+
+        /// <summary>
+        /// What the app and the phone wrote to the console.
+        /// </summary>
+        public string Output => _output.ToString();
 
         public PlatformService Platform => (PlatformService)DependencyService.Get<IPlatformService>();
 
@@ -85,9 +94,13 @@ namespace Authenticator.Tests
                 Loop.RunOne(TimeSpan.FromMilliseconds(20));
         }
 
+        /// <summary>
+        /// Waits until the page is shown and the work of its appearing is done.
+        /// </summary>
         public T WaitFor<T>() where T : Page
         {
             RunUntil(() => Shown is T);
+            Run(0.1);
             return (T)Shown;
         }
 
@@ -189,6 +202,7 @@ namespace Authenticator.Tests
         {
             Loop.Quit();
             Run(0.1);
+            Console.SetOut(_console);
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }
     }
