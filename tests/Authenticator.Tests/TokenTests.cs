@@ -44,6 +44,7 @@ namespace Authenticator.Tests
             phone.Tap(phone.WaitFor<ProfileRowSizePage>(), "7");
             phone.WaitFor<SettingsPage>();
             phone.Back();
+            Tokens.WaitForFreshPeriod(phone);
 
             var profile = Factory.GetProfile();
             var pinPass = new PinPass();
@@ -74,6 +75,7 @@ namespace Authenticator.Tests
         {
             using var phone = new Phone();
             phone.SetUpByHand();
+            Tokens.WaitForFreshPeriod(phone);
             phone.Platform.CopyToClipboard("before");
             var grid = Tokens.GridValues();
             var code = Tokens.PinPassText();

@@ -46,13 +46,13 @@ namespace Authenticator.Tests
         }
 
         /// <summary>
-        /// Waits, where the period is about to end, for the next one, so that the values read now
-        /// stay the same for a few seconds.
+        /// Waits, where the period is about to end or has just begun, until the tokens show the new
+        /// period's values, which then stay the same for a few seconds.
         /// </summary>
         public static void WaitForFreshPeriod(Phone phone)
         {
             double secondsIntoPeriod() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() % (Crypto.TimeStep * 1000) / 1000.0;
-            if (secondsIntoPeriod() > Crypto.TimeStep - 5)
+            if (secondsIntoPeriod() is < 1 or > Crypto.TimeStep - 5)
                 phone.RunUntil(() => secondsIntoPeriod() is > 1 and < 5);
         }
     }
