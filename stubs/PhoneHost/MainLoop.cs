@@ -26,21 +26,6 @@ namespace PhoneHost
             _queue.Add(() => d(state));
         }
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Thread.CurrentThread == Thread)
-            {
-                d(state);
-                return;
-            }
-
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(_ => { try { d(state); } finally { done.Set(); } }, null);
-                done.Wait();
-            }
-        }
-
         /// <summary>
         /// Runs the next posted item, waiting up to the timeout for one. False when none came.
         /// </summary>
