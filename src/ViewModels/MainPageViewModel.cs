@@ -239,6 +239,8 @@ namespace Authenticator.ViewModels
                 // carousel item is built. The bytes are decoded once and wrapped in a new stream
                 // each time the image loads.
                 var imageAsBytes = Convert.FromBase64String(profile.CustomLogoImage);
+                IsLogoVisible = true;
+                IsProfileNameVisible = false;
                 LogoImageSource = ImageSource.FromStream(() => {
                     return new MemoryStream(imageAsBytes);
                 });

@@ -267,7 +267,7 @@ namespace Authenticator.Views
                     // Only http and https logo urls are fetched. Other schemes are reported
                     // through the ApplicationException path so the user sees this message.
                     if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
-                        throw new ArgumentException("Unsupported custom logo url scheme.");
+                        throw new ApplicationException("Unsupported custom logo url scheme");
 
                     byte[] bytes;
                     using (WebClient client = new WebClient())

@@ -65,6 +65,31 @@ namespace Authenticator.Tests
             Assert.Equal(stored.CustomLogoDescription, Factory.GetMainPageViewModel().LogoImageDescription);
         }
 
+        [Fact]
+        public void QrSetup_AddedProfilesCustomLogoTakesThePlaceOfTheNameShownBefore()
+        {
+            using var server = new LogoServer();
+            using var phone = new Phone();
+            phone.SetUpByHand();
+            phone.Tap(phone.OpenSettings(), "Profiles");
+            phone.Click(NavigationPage.GetTitleView(phone.WaitFor<ProfilesPage>()), "Add");
+            phone.SetUpByHand();
+            var viewModel = Factory.GetMainPageViewModel();
+            Assert.True(viewModel.IsProfileNameVisible);
+
+            phone.Tap(phone.OpenSettings(), "Profiles");
+            phone.Click(NavigationPage.GetTitleView(phone.WaitFor<ProfilesPage>()), "Add");
+            Environment.SetEnvironmentVariable("AUTHENTICATOR_CAMERA_FRAME",
+                WriteQrFrame("https://localhost/setup?v=1&rs=A&dt=android&lu=" + Uri.EscapeDataString(server.Url + "logo.png")));
+            phone.Click(phone.WaitFor<ScanProfileStart>(), "Scan QR Code");
+            var complete = phone.WaitFor<ScanProfileComplete>();
+            phone.RunUntil(() => Factory.GetProfile().CustomLogoImage != null);
+            phone.Click(complete, "Finish");
+
+            Assert.Equal("Profile 3", Factory.GetProfile().Name);
+            Assert.Equal((true, false), (viewModel.IsLogoVisible, viewModel.IsProfileNameVisible));
+        }
+
         [Theory]
         [InlineData("not a link", "The QR code provided was not valid. (System.UriFormatException)")]
         [InlineData("https://localhost/setup", "QR Code Url was not valid.")]
@@ -92,12 +117,13 @@ namespace Authenticator.Tests
         [InlineData("wide.png", "Custom Logo width is greater than 900px. Default logo will be used instead.")]
         [InlineData("tall.png", "Custom Logo height is greater than 212px. Default logo will be used instead.")]
         [InlineData("missing.png", "Custom Logo could not be downloaded. Default logo will be used instead.")]
+        [InlineData("ftp://127.0.0.1/logo.png", "Unsupported custom logo url scheme. Default logo will be used instead.")]
         public void BadLogo_GivesItsAlertAndTheDefaultLogo(string logo, string alert)
         {
             using var server = new LogoServer();
             using var phone = new Phone();
 
-            var values = Parse(phone, "https://localhost/setup?v=1&rs=A&dt=android&lu=" + Uri.EscapeDataString(server.Url + logo));
+            var values = Parse(phone, "https://localhost/setup?v=1&rs=A&dt=android&lu=" + Uri.EscapeDataString(logo.Contains(':') ? logo : server.Url + logo));
             var update = new ScanProfileViewModel(values).UpdateProfileFromValues();
             phone.RunUntil(() => update.IsCompleted);
 
