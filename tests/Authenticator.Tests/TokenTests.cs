@@ -149,7 +149,7 @@ namespace Authenticator.Tests
             Tokens.Swipe(1);
 
             phone.App.SendSleep();
-            phone.Run();
+            phone.RunUntil(() => Tokens.PinPassText() == "");
 
             Assert.Equal(1, Factory.GetDatabase().GetSettings().TokenPosition);
             Assert.All(Tokens.GridValues(), value => Assert.Equal("", value));
@@ -166,7 +166,7 @@ namespace Authenticator.Tests
             phone.SwitchOf(settings, "Fingerprint").IsToggled = true;
             phone.Run();
             phone.App.SendSleep();
-            phone.Run();
+            phone.RunUntil(() => Tokens.PinPassText() == "");
             App.LastSleepTime = DateTime.Now - App.SleepTimeout - TimeSpan.FromSeconds(1);
             phone.App.SendResume();
             App.OnPostResume();
