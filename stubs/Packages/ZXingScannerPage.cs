@@ -1,7 +1,8 @@
 // Stand-in for the ZXing.Net.Mobile.Forms camera scanner page and its options (the phone's camera,
 // a device). When the page appears, its camera frame is read from the image file that the
 // environment variable AUTHENTICATOR_CAMERA_FRAME names (PNG, JPEG or BMP), ZXing.Net
-// decodes it, and a decoded code is raised through OnScanResult, as the camera thread would.
+// decodes it, turned as the camera would see it over its frames, and a decoded code is raised
+// through OnScanResult, as the camera thread would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +49,7 @@ namespace ZXing.Net.Mobile.Forms
             var image = ImageResult.FromMemory(File.ReadAllBytes(framePath), ColorComponents.Grey);
             var reader = new BarcodeReaderGeneric
             {
+                AutoRotate = true,
                 Options = new DecodingOptions { PossibleFormats = _options.PossibleFormats, TryHarder = true }
             };
             var result = reader.Decode(new RGBLuminanceSource(image.Data, image.Width, image.Height,
