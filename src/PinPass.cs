@@ -20,7 +20,7 @@ namespace Authenticator
         {
             DateTime origin = new DateTime(1970, 1, 1, 0, 0, 0);
             TimeSpan diff = DateTime.UtcNow - origin;
-            long time = Convert.ToInt64(diff.TotalSeconds) / timeStep;
+            long time = (long)diff.TotalSeconds / timeStep;
             string timeHex = time.ToString("X").ToUpper();
             for (; timeHex.Length < 16; timeHex = "0" + timeHex);
             return timeHex;
@@ -94,7 +94,7 @@ namespace Authenticator
             while (token.Length != digits)
             {
                 byte[] bytTime = ConvertHEXStringToByteArray(time);
-                HMACSHA256 myHmac = new HMACSHA256(bytSeed);
+                using HMACSHA256 myHmac = new HMACSHA256(bytSeed);
                 byte[] hmac_result = myHmac.ComputeHash(bytTime);
 
                 // This is dynamic truncation: the low nibble of the last byte picks 4 bytes, and

@@ -311,6 +311,13 @@ namespace Authenticator.ViewModels
             CanToggleFunctions = CopyEnabled && TransactionEnabled;
             ShowControls = CopyEnabled || TransactionEnabled;
 
+            // With signing turned off nothing could clear a signed value later, so it is cleared
+            // now and the tokens go back to their plain values.
+            if (SigningActive && !TransactionEnabled)
+            {
+                ClearTransaction();
+            }
+
             // An active transaction survives a settings reload as long as signing is still
             // enabled.
             if(TransactionActive && TransactionEnabled)

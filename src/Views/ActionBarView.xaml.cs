@@ -31,9 +31,10 @@ namespace Authenticator.Views
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            // Skips the subscription when the context is not an ActionBarViewModel. Each context
-            // change adds a handler and none is removed.
+            // Skips the subscription when the context is not an ActionBarViewModel. The handler is
+            // removed first, so setting the same context again does not add it twice.
             if (BindingContext is ActionBarViewModel actionBarViewModel) {
+                actionBarViewModel.ButtonChanged -= ActionBarView_ButtonChanged;
                 actionBarViewModel.ButtonChanged += ActionBarView_ButtonChanged;
             }
         }

@@ -7,6 +7,9 @@ namespace Authenticator.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PinGridView : ContentView
 	{
+		// The XAML margin of the progress bar, kept when a wide layout first replaces it.
+		Thickness? _progressBarMargin;
+
 public PinGridView()
 		{
 			InitializeComponent();
@@ -18,7 +21,7 @@ public PinGridView()
 			base.OnSizeAllocated(width, height);
 
 			double maxWidth = PinGrid.PinGridMaxWidth;
-			// Margins are never reset when width shrinks back below max.
+			// Below the max width again, e.g. after a turn to portrait, the XAML margin comes back.
 			if (width > maxWidth)
 			{
 				// on wider screen make the progress bar narrower and center it
@@ -26,7 +29,12 @@ public PinGridView()
 				// Worked example: width 1000, max 600, grid margin 20 gives 220 each side, so the
 				// bar spans 560, the grid's inner width.
 				double leftRightMargin = ((width - maxWidth) / 2) + pinGridLeftRightMargin;
+				_progressBarMargin ??= ProgressBar.Margin;
 				ProgressBar.Margin = new Thickness(leftRightMargin, ProgressBar.Margin.Top, leftRightMargin, ProgressBar.Margin.Bottom);
+			}
+			else if (_progressBarMargin.HasValue)
+			{
+				ProgressBar.Margin = _progressBarMargin.Value;
 			}
 		}
 	}

@@ -26,6 +26,7 @@ namespace Authenticator.Tests
             phone.Run(0.5);
             Assert.InRange(Factory.GetPinGridViewModel().Progress, 0, 1);
             Assert.True(Factory.GetPinGridViewModel().ProgressVisible);
+            Assert.Equal(new Thickness(20, 10, 20, 0), ProgressBarMarginAfterTurning(new PinGridView()));
 
             App.SetSecureMode(true);
 
@@ -52,6 +53,17 @@ namespace Authenticator.Tests
             Assert.Equal(7, profile.PinPassRowSize);
             Assert.Matches("^[0-9]{7}$", Tokens.PinPassText());
             Assert.Equal(expected, Tokens.PinPassText());
+            Assert.Equal(new Thickness(20, 20, 20, 0), ProgressBarMarginAfterTurning(new PinPassView()));
+        }
+
+        /// <summary>
+        /// Lays the token view out wide, as a tablet in landscape, then narrow, as in portrait.
+        /// </summary>
+        static Thickness ProgressBarMarginAfterTurning(View token)
+        {
+            token.Layout(new Rectangle(0, 0, 1000, 600));
+            token.Layout(new Rectangle(0, 0, 360, 600));
+            return token.FindByName<ProgressBar>("ProgressBar").Margin;
         }
 
         [Fact]
@@ -121,6 +133,20 @@ namespace Authenticator.Tests
             Assert.False(Factory.GetPinGridViewModel().ShowTransaction);
             Tokens.PressToggle(phone);
             Assert.Equal("Copy", Factory.GetActionBarViewModel().ButtonText);
+
+            // Signed, back in copy mode, then Transaction Verification turned off in Settings.
+            Tokens.PressToggle(phone);
+            Tokens.Entry.Text = "100 EUR";
+            Tokens.PressAction(phone);
+            Tokens.PressToggle(phone);
+            var settings = phone.OpenSettings();
+            phone.SwitchOf(settings, "Transaction Verification").IsToggled = false;
+            phone.Back();
+
+            Assert.False(Factory.GetActionBarViewModel().SigningActive);
+            Assert.Equal(grid, Tokens.GridValues());
+            Assert.Equal(code, Tokens.PinPassText());
+            Assert.False(Factory.GetPinPassViewModel().ShowTransaction);
         }
 
         [Fact]
