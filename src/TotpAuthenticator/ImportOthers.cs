@@ -56,6 +56,8 @@ namespace TotpAuthenticator
             if (string.IsNullOrEmpty(uriText)) return null;
             if (!uriText.StartsWith("otpauth://", StringComparison.OrdinalIgnoreCase)) return null;
             Uri uri; try { uri = new Uri(uriText); } catch { return null; }
+            // Only time-based links become accounts; a counter-based (hotp) link gives null.
+            if (!string.Equals(uri.Host, "totp", StringComparison.OrdinalIgnoreCase)) return null;
             string label = Uri.UnescapeDataString(uri.AbsolutePath.TrimStart('/'));
             string issuer = "";
             string secret = "";

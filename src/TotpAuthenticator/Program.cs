@@ -78,8 +78,9 @@ namespace TotpAuthenticator
                 // Masking the top byte with 0x7F clears the sign bit so bin is never negative
                 // before the modulo.
                 int bin = ((hash[offset] & 0x7F) << 24) | (hash[offset + 1] << 16) | (hash[offset + 2] << 8) | hash[offset + 3];
-                // mod becomes 10^digits, e.g. 1000000 for 6 digits.
-                int mod = 1; for (int i = 0; i < digits; i++) mod *= 10;
+                // mod becomes 10^digits, e.g. 1000000 for 6 digits. It is a long, as 10^10 for 10
+                // digits does not fit in an int.
+                long mod = 1; for (int i = 0; i < digits; i++) mod *= 10;
                 // The zero-filled format pads short results, e.g. 1234 with 6 digits becomes
                 // "001234".
                 return (bin % mod).ToString(new string('0', digits));

@@ -63,10 +63,11 @@ namespace TotpAuthenticator
                 g.DrawString("\uE72E", f, wbr, new RectangleF(14, 16, 22, 22), sf);
             }
             using (StringFormat sfLeft = new StringFormat { Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap })
+            using (SolidBrush titleBr = new SolidBrush(UiTheme.TextDark))
             {
                 // The title stays on one line and ends in an ellipsis when the panel is narrower
                 // than the text.
-                g.DrawString("Easy Authenticator", fTitle, new SolidBrush(UiTheme.TextDark), new RectangleF(42, 20, Width - 50, 20), sfLeft);
+                g.DrawString("Easy Authenticator", fTitle, titleBr, new RectangleF(42, 20, Width - 50, 20), sfLeft);
             }
 
             // Row i starts at y = 56 + 44*i, and its drawn box is 36 pixels tall, which leaves an
@@ -95,7 +96,10 @@ namespace TotpAuthenticator
             }
 
             // The footer is anchored 30 pixels above the bottom edge.
-            g.DrawString("OFFLINE  •  LOCAL STORAGE", fFooter, new SolidBrush(Color.FromArgb(160, 165, 180)), 14, Height - 30);
+            using (SolidBrush footerBr = new SolidBrush(Color.FromArgb(160, 165, 180)))
+            {
+                g.DrawString("OFFLINE  •  LOCAL STORAGE", fFooter, footerBr, 14, Height - 30);
+            }
         }
 
         /// <summary>
