@@ -154,13 +154,12 @@ namespace Authenticator
         /// </summary>
         public static String GenerateCAP(int matrixSize, String codeString)
         {
-            int matrixX = matrixSize;
             int matrixMax = matrixSize * matrixSize;
             int arrMin = matrixSize;
             int i = 0;
             // Appends any missing digit below matrixSize so that every digit is available at least
             // once and the fill loop can finish.
-            for (; i < matrixX; i++)
+            for (; i < matrixSize; i++)
             {
                 if (!codeString.Contains(i.ToString()))
                 {
@@ -170,10 +169,10 @@ namespace Authenticator
             int counter = 0;
             int count = 0;
             int[] arrPopulatedValues = new int[matrixSize];
-            String[] alphaTextBoxArray = new String[matrixMax];
+            String[] cellValues = new String[matrixMax];
             // Cells are written with a stride of matrixSize/2, so a pass fills every second cell
             // and the next pass shifts by one column via count.
-            int num2 = matrixSize / 2;
+            int stride = matrixSize / 2;
             String cap = "";
             i = 0;
             int indexOffset;
@@ -186,21 +185,21 @@ namespace Authenticator
                     // Subtracting 48 turns an ASCII digit into its value. A non-digit character
                     // gives a value below zero or above matrixSize, which the first test does not
                     // always reject.
-                    if (((short)c - 48 < matrixX) && ((arrPopulatedValues[(short)c - 48]) < arrMin))
+                    if ((c - 48 < matrixSize) && ((arrPopulatedValues[c - 48]) < arrMin))
                     {
                         if (!MinimumValuesHit(arrPopulatedValues, arrMin))
                         {
-                            indexOffset = (short)c - 48;
+                            indexOffset = c - 48;
                             (arrPopulatedValues[indexOffset])++;
                             // When the stride runs past the end, the write position wraps to the
                             // start of the next interleaved column. With matrixSize 6, for
                             // example, cells 0,3,...,33 come first and then 1,4,...
-                            if (i * num2 >= matrixMax)
+                            if (i * stride >= matrixMax)
                             {
                                 count++;
                                 i = 0;
                             }
-                            alphaTextBoxArray[i * num2 + count] = c.ToString();
+                            cellValues[i * stride + count] = c.ToString();
                             i++;
                             counter++;
                         }
@@ -214,9 +213,9 @@ namespace Authenticator
                 }
             }
             i = 0;
-            for (; i < alphaTextBoxArray.Length; i++)
+            for (; i < cellValues.Length; i++)
             {
-                cap += alphaTextBoxArray[i];
+                cap += cellValues[i];
             }
             return cap.Substring(0, matrixMax);
         }

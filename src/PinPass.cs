@@ -39,10 +39,10 @@ namespace Authenticator
             {
                 int stringLength = HEXString.Length;
                 // For an odd length, the last hex digit is ignored.
-                byte[] bytes = new byte[Convert.ToInt32(stringLength / 2)];
+                byte[] bytes = new byte[stringLength / 2];
                 for (int i = 0; i < stringLength - 1; i += 2)
                 {
-                    bytes[Convert.ToInt32(i / 2)] = Convert.ToByte(HEXString.Substring(i, 2), 16);
+                    bytes[i / 2] = Convert.ToByte(HEXString.Substring(i, 2), 16);
                 }
 
                 return bytes;

@@ -52,7 +52,7 @@ namespace Authenticator.ViewModels
                 {
                     // Values are read row by row, so the array needs at least matrix × matrix
                     // entries.
-                    var value = SecureMode ? "" : _tokenValues[stackSpot].ToString();
+                    var value = SecureMode ? "" : _tokenValues[stackSpot];
 
                     ((Label)parentStackLayout.Children[j]).Text = value;
                     stackSpot++;
@@ -104,12 +104,12 @@ namespace Authenticator.ViewModels
                 {
                     Orientation = StackOrientation.Horizontal,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
-                    Spacing = 2
+                    Spacing = interRowMargin
                 };
 
                 for (int j = 0; j < matrix; j++)
                 {
-                    var value = SecureMode ? "" : _tokenValues[tokenValuesSpot].ToString();
+                    var value = SecureMode ? "" : _tokenValues[tokenValuesSpot];
 
                     var tile = new Label
                     {
