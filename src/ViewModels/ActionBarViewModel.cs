@@ -465,12 +465,12 @@ namespace Authenticator.ViewModels
         /// </summary>
         void TextChanged(string oldValue, string newValue)
         {
-            var originalEmpty = !string.IsNullOrEmpty(oldValue);
-            var newEmpty = !string.IsNullOrEmpty(newValue);
+            var oldHasText = !string.IsNullOrEmpty(oldValue);
+            var newHasText = !string.IsNullOrEmpty(newValue);
 
-            if((originalEmpty && !newEmpty) || (!originalEmpty && newEmpty))
+            if((oldHasText && !newHasText) || (!oldHasText && newHasText))
             {
-                ButtonChanged?.Invoke(this, new ButtonChangedEventArgs(newEmpty));
+                ButtonChanged?.Invoke(this, new ButtonChangedEventArgs(newHasText));
             }
         }
 

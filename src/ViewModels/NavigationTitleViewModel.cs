@@ -6,7 +6,7 @@ namespace Authenticator.ViewModels
 {
     public class NavigationTitleViewModel : BaseViewModel
     {
-        string _commandName;
+        string _actionName;
         Action<object, EventArgs> _action;
         ICommand _actionCommand;
         int _buttonWidth;
@@ -18,7 +18,7 @@ namespace Authenticator.ViewModels
         public NavigationTitleViewModel(string title, string actionName, Action<object, EventArgs> action, int buttonWidth)
         {
             Title = title;
-            _commandName = actionName;
+            _actionName = actionName;
             _action = action;
             _actionCommand = new Command<EventArgs>((e) => {
                 action(this, e);
@@ -30,7 +30,7 @@ namespace Authenticator.ViewModels
         {
             get
             {
-                return _commandName;
+                return _actionName;
             }
         }
 

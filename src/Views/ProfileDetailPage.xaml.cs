@@ -26,8 +26,7 @@ namespace Authenticator.Views {
             // Android puts the Edit button in a custom title view; other platforms use a toolbar
             // item. Both call the same handler.
             if (Device.RuntimePlatform == Device.Android) {
-                var onEditButtonClicked = new Action<object, EventArgs>(OnEditButtonClicked);
-                var model = new NavigationTitleViewModel(Title, "Edit", onEditButtonClicked, 40);
+                var model = new NavigationTitleViewModel(Title, "Edit", OnEditButtonClicked, 40);
                 var view = new NavigationTitleView(model);
                 NavigationPage.SetTitleView(this, view);
             } else {
@@ -55,24 +54,24 @@ namespace Authenticator.Views {
                 StyleId = "none"
             };
             section.Add(cell);
-            var ecl = new StackLayout
+            var stackLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            cell.View = ecl;
-            var closeButton = new LinkButton
+            cell.View = stackLayout;
+            var switchButton = new LinkButton
             {
                 Text = "Switch to this profile"
             };
             // The event is tracked before the command runs, so a switch attempt is counted even if
             // the command throws.
-            closeButton.Clicked += (sender, e) => {
+            switchButton.Clicked += (sender, e) => {
                 Analytics.TrackEvent("Switch Profile");
                 _vm.SwitchProfile.Execute(null);
             };
-            ecl.Children.Add(closeButton);
+            stackLayout.Children.Add(switchButton);
         }
 
         async void OnEditButtonClicked(object sender, EventArgs e) {

@@ -108,10 +108,10 @@ namespace Authenticator.Views
             {
                 Analytics.TrackEvent("Scan Button Clicked");
 
-                // Create our custom overlay
-                var customOverlay = DependencyService.Get<IPlatformService>().GetScanningOptions();
+                // The platform's scanning options, with no custom overlay
+                var scanningOptions = DependencyService.Get<IPlatformService>().GetScanningOptions();
                 var scans = new HashSet<string>();
-                var qrScanningPage = new QrScannerPage(customOverlay, null)
+                var qrScanningPage = new QrScannerPage(scanningOptions, null)
                 {
                     Title = "Scan QR Code"
                 };

@@ -129,11 +129,11 @@ namespace Authenticator.Views
         void AddPermissionsCell()
         {
             //Add 2nd TableSection for spacing
-            TableSection supportSettingsTableSection_2 = new TableSection();
-            SupportSettingsTableRoot.Add(supportSettingsTableSection_2);
+            TableSection permissionsTableSection = new TableSection();
+            SupportSettingsTableRoot.Add(permissionsTableSection);
 
             var currentViewCell = new CustomViewCell() { StyleId = "none" };
-            supportSettingsTableSection_2.Add(currentViewCell);
+            permissionsTableSection.Add(currentViewCell);
             {
                 var mainStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
                 currentViewCell.View = mainStackLayout;
