@@ -212,8 +212,8 @@ namespace Authenticator.ViewModels
 
         public void LoadCarouselItems()
         {
-            Authenticator.Models.Profile profile = Factory.GetProfile();
-            Authenticator.Models.Settings settings = Factory.GetSettings();
+            Profile profile = Factory.GetProfile();
+            Settings settings = Factory.GetSettings();
 
             var tempCollection = new ObservableCollection<View>();
 
@@ -310,7 +310,7 @@ namespace Authenticator.ViewModels
 
         public bool IsPinGridPosition()
         {
-            Authenticator.Models.Profile profile = Factory.GetProfile();
+            Profile profile = Factory.GetProfile();
             var itemPosition = GetItemPosition();
 
             // The position only matters when both views are shown; with one view the profile flags
@@ -330,7 +330,7 @@ namespace Authenticator.ViewModels
 
         public bool IsPinPassPosition()
         {
-            Authenticator.Models.Profile profile = Factory.GetProfile();
+            Profile profile = Factory.GetProfile();
             var itemPosition = GetItemPosition();
 
             if (profile.ShowPinGrid && profile.ShowPinPass)

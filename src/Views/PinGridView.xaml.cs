@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -10,7 +9,7 @@ namespace Authenticator.Views
 		// The XAML margin of the progress bar, kept when a wide layout first replaces it.
 		Thickness? _progressBarMargin;
 
-public PinGridView()
+		public PinGridView()
 		{
 			InitializeComponent();
 			BindingContext = Factory.GetPinGridViewModel();

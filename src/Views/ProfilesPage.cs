@@ -1,32 +1,34 @@
 using System;
 using System.Collections.Generic;
+using Authenticator.CustomControls;
+using Authenticator.ViewModels;
+using Xamarin.Forms;
 
 namespace Authenticator.Views
 {
-    public partial class ProfilesPage : global::Xamarin.Forms.ContentPage
+    public partial class ProfilesPage : ContentPage
     {
 
-        Authenticator.ViewModels.SettingsPageViewModel _vm;
+        SettingsPageViewModel _vm;
 
-        public ProfilesPage(Authenticator.ViewModels.SettingsPageViewModel viewModel)
+        public ProfilesPage(SettingsPageViewModel viewModel)
         {
             InitializeComponent();
 
             Title = "Profiles";
             _vm = viewModel;
-            if (global::Xamarin.Forms.Device.RuntimePlatform == global::Xamarin.Forms.Device.Android)
+            if (Device.RuntimePlatform == Device.Android)
             {
-                Action<object, EventArgs> action = OnAddButtonClicked;
-                var titleView = new NavigationTitleView(new Authenticator.ViewModels.NavigationTitleViewModel(Title, "Add", action, 34));
-                global::Xamarin.Forms.NavigationPage.SetTitleView(this, titleView);
+                var titleView = new NavigationTitleView(new NavigationTitleViewModel(Title, "Add", OnAddButtonClicked, 34));
+                NavigationPage.SetTitleView(this, titleView);
 
             }
             else
             {
-                var cancelItem = new global::Xamarin.Forms.ToolbarItem();
-                cancelItem.Text = "Add";
-                cancelItem.Clicked += OnAddButtonClicked;
-                ToolbarItems.Add(cancelItem);
+                var addItem = new ToolbarItem();
+                addItem.Text = "Add";
+                addItem.Clicked += OnAddButtonClicked;
+                ToolbarItems.Add(addItem);
             }
 
             LoadProfiles();
@@ -37,13 +39,13 @@ namespace Authenticator.Views
             // The section is cleared first so repeated calls don't duplicate rows.
             ProfilesTableSection.Clear();
 
-            foreach (var profileName in this._vm.ProfileNames)
+            foreach (var profileName in _vm.ProfileNames)
             {
-                var view = new global::Xamarin.Forms.StackLayout { Orientation = global::Xamarin.Forms.StackOrientation.Horizontal };
-                view.HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand;
-                view.VerticalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand;
+                var view = new StackLayout { Orientation = StackOrientation.Horizontal };
+                view.HorizontalOptions = LayoutOptions.FillAndExpand;
+                view.VerticalOptions = LayoutOptions.FillAndExpand;
 
-                var cell = new Authenticator.CustomControls.CustomViewCell { StyleId = "disclosure", View = view };
+                var cell = new CustomViewCell { StyleId = "disclosure", View = view };
                 // The profile is looked up by name on each tap rather than captured, so the detail
                 // page gets the stored state at that moment.
                 cell.Tapped += async delegate
@@ -51,9 +53,9 @@ namespace Authenticator.Views
                     Models.Profile profile = Factory.GetDatabase().GetCurrentProfile(profileName);
                     await Navigation.PushAsync(new ProfileDetailPage(_vm, this, profile));
                 };
-                var label = new global::Xamarin.Forms.Label { Text = profileName, VerticalOptions = global::Xamarin.Forms.LayoutOptions.Center };
+                var label = new Label { Text = profileName, VerticalOptions = LayoutOptions.Center };
 
-                label.SetDynamicResource(global::Xamarin.Forms.VisualElement.StyleProperty, "SettingsViewCellStyle");
+                label.SetDynamicResource(VisualElement.StyleProperty, "SettingsViewCellStyle");
                 view.Children.Add(label);
 
                 ProfilesTableSection.Add(cell);
